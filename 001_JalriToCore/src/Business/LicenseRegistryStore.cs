@@ -27,6 +27,12 @@ public class LicenseRecord
     /// </summary>
     public bool IsUnlimited => PointLimit < 0;
     public bool MaintenanceExpired => !IsUnlimited && Tier != "Gratuito" && MaintenanceExpiresUtc < DateTime.UtcNow;
+
+    /// <summary>Pontos (tags de CLP) que o nível gratuito permite.</summary>
+    public const int FreeTierPointLimit = 50;
+
+    /// <summary>O nível gratuito, usado quando não há licença válida instalada para esta máquina.</summary>
+    public static LicenseRecord FreeTier() => new() { Tier = "Gratuito", PointLimit = FreeTierPointLimit };
 }
 
 /// <summary>

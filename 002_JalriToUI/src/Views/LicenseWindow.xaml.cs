@@ -1,5 +1,6 @@
 using System.Windows;
 using JalriTo.Core.Models;
+using JalriTo.Core.Business;
 using JalriTo.Core.Security;
 
 namespace JalriTo.UI.Views
@@ -15,7 +16,7 @@ namespace JalriTo.UI.Views
         // Contagem de pontos do projeto atual, reaproveitada ao redesenhar a tela depois de importar uma licença.
         private readonly int _usedPoints;
 
-        public LicenseWindow(LicenseInfo license, int usedPoints)
+        public LicenseWindow(LicenseRecord license, int usedPoints)
         {
             InitializeComponent();
             _usedPoints = usedPoints;
@@ -26,13 +27,13 @@ namespace JalriTo.UI.Views
             RefreshDisplay(license, usedPoints);
         }
 
-        private void RefreshDisplay(LicenseInfo license, int usedPoints)
+        private void RefreshDisplay(LicenseRecord license, int usedPoints)
         {
             // A null license is shown as the free tier, so the screen never reads fields from
             // null.
             if (license == null)
             {
-                license = LicenseInfo.FreeTier();
+                license = LicenseRecord.FreeTier();
             }
             txtTier.Text = license.Tier;
             // A blank or whitespace-only customer name shows as a dash, not an empty field.
@@ -91,7 +92,7 @@ namespace JalriTo.UI.Views
                 txtImportResult.Text = "Licença importada com sucesso.";
                 txtImportResult.Visibility = Visibility.Visible;
                 // Recarrega a licença instalada e atualiza a tela com ela.
-                LicenseInfo imported = LicenseManager.Load();
+                LicenseRecord imported = LicenseManager.Load();
                 RefreshDisplay(imported, _usedPoints);
                 MessageBox.Show(
                     "Licença importada com sucesso. Feche e reabra esta janela (ou o menu Licença) pra ver a contagem de pontos do projeto atual com o novo limite.",

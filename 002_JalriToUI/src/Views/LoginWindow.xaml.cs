@@ -160,7 +160,7 @@ namespace JalriTo.UI.Views
 
             // The new admin becomes the logged-in user directly, without going through
             // Authenticate or the lockout counters.
-            LoggedInUser = _store.CreateUser(username, password, UserRole.Admin);
+            LoggedInUser = _store.CreateUser(username, password, UserRole.Engenheiro);
             DialogResult = true;
             Close();
         }

@@ -30,7 +30,7 @@ namespace JalriTo.UI.Views
         // Persistência — usuários, licença e histórico de marcas (Historian)
         private JalriTo.Core.Security.UserStore _userStore;
         private JalriTo.Core.Models.UserAccount _currentUser;
-        private JalriTo.Core.Models.LicenseInfo _currentLicense;
+        private JalriTo.Core.Business.LicenseRecord _currentLicense;
         private JalriTo.Core.Historian.HistorianStore _historianStore;
         /// <summary>
         /// Passed to PurgeOlderThan at startup; history older than 30 days is deleted each time the

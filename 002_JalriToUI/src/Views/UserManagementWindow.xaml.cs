@@ -34,9 +34,9 @@ namespace JalriTo.UI.Views
             _currentUser = currentUser;
 
             cmbNewRole.ItemsSource = Enum.GetValues(typeof(UserRole));
-            // Each new user starts out as Viewer, and the form resets to Viewer after every
+            // Each new user starts out as Operador, and the form resets to Operador after every
             // successful add.
-            cmbNewRole.SelectedItem = UserRole.Viewer;
+            cmbNewRole.SelectedItem = UserRole.Operador;
             RefreshUserList();
         }
 
@@ -95,8 +95,8 @@ namespace JalriTo.UI.Views
                 {
                     // The count is taken before the change, so with one Engineer left it is 1 and
                     // the demotion is refused; promoting someone to Engineer is never blocked.
-                    if (user.Role == UserRole.Engineer && newRole != UserRole.Engineer
-                        && _store.CountByRole(UserRole.Engineer) <= 1)
+                    if (user.Role == UserRole.Engenheiro && newRole != UserRole.Engenheiro
+                        && _store.CountByRole(UserRole.Engenheiro) <= 1)
                     {
                         System.Windows.MessageBox.Show(
                             "Não é possível rebaixar o último usuário Engenheiro — pelo menos um precisa continuar com acesso total.",
@@ -179,7 +179,7 @@ namespace JalriTo.UI.Views
             }
             // With a single Engineer left (count 1), that account cannot be removed, which keeps
             // at least one account able to manage users.
-            if (user.Role == UserRole.Engineer && _store.CountByRole(UserRole.Engineer) <= 1)
+            if (user.Role == UserRole.Engenheiro && _store.CountByRole(UserRole.Engenheiro) <= 1)
             {
                 System.Windows.MessageBox.Show("Não é possível remover o último usuário Engenheiro — pelo menos um precisa continuar com acesso total.",
                     "Ação bloqueada", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -200,8 +200,8 @@ namespace JalriTo.UI.Views
             // typed.
             var username = txtNewUsername.Text?.Trim() ?? "";
             var password = pwdNewPassword.Password;
-            // If nothing is selected in the role box, the new user falls back to Viewer.
-            var role = cmbNewRole.SelectedItem is UserRole r ? r : UserRole.Viewer;
+            // If nothing is selected in the role box, the new user falls back to Operador.
+            var role = cmbNewRole.SelectedItem is UserRole r ? r : UserRole.Operador;
 
             if (string.IsNullOrWhiteSpace(username))
             {
@@ -226,7 +226,7 @@ namespace JalriTo.UI.Views
             // so it can be corrected.
             txtNewUsername.Text = "";
             pwdNewPassword.Password = "";
-            cmbNewRole.SelectedItem = UserRole.Viewer;
+            cmbNewRole.SelectedItem = UserRole.Operador;
             RefreshUserList();
         }
 
