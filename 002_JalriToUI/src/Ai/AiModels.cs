@@ -57,6 +57,30 @@ namespace JalriTo.UI.Ai
         public string Content { get; set; } = "";
     }
 
+    /// <summary>
+    /// Retrato de um componente já presente na tela, enviado à IA como contexto.
+    /// </summary>
+    public class AiCanvasItemSnapshot
+    {
+        public string Id { get; set; } = "";
+        public string ComponentType { get; set; } = "";
+        public string Name { get; set; } = "";
+        public double PosX { get; set; }
+        public double PosY { get; set; }
+        public double Width { get; set; }
+        public double Height { get; set; }
+        public string ColorHex { get; set; } = "";
+        public string TextInside { get; set; } = "";
+        public double ScaleMin { get; set; }
+        public double ScaleMax { get; set; }
+        public string ChartType { get; set; } = "";
+        public double RotationAngle { get; set; }
+        public bool EnableRead { get; set; }
+        public string ReadPlcTag { get; set; } = "";
+        public bool EnableWrite { get; set; }
+        public string WritePlcTag { get; set; } = "";
+    }
+
     public class AiGenerationException : System.Exception
     {
         public AiGenerationException(string message) : base(message) { }

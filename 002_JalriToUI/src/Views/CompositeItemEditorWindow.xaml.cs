@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using JalriTo.UI.Models;
 using Microsoft.Win32;
 
 namespace JalriTo.UI.Views

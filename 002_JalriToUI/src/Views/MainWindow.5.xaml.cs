@@ -20,14 +20,12 @@ using JalriTo.Core.Communication;
 using JalriTo.Core.Historian;
 using JalriTo.Core.Models;
 using JalriTo.Core.Security;
-using JalriTo.Core.Services;
 using JalriTo.UI.Localization;
 using Microsoft.Win32;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using OxyPlot.Wpf;
-using WpfAnimatedGif;
 
 namespace JalriTo.UI.Views;
 
@@ -251,7 +249,7 @@ public partial class MainWindow : Window
             string currentColor = state.GaugeNeedleColorOverrides.TryGetValue(v, out var ovr) ? ovr : v.ColorHex;
 
             var row = new System.Windows.Controls.StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Margin = new Thickness(0, 0, 0, 4) };
-            var name = new System.Windows.Controls.TextBlock { Text = (string.IsNullOrWhiteSpace(v.Label) ? $"Var {idx + 1}" : v.Label) + ":", FontSize = 10, Width = 190, VerticalAlignment = VerticalAlignment.Center };
+            var name = new System.Windows.Controls.TextBlock { Text = (string.IsNullOrWhiteSpace(v.Label) ? $"Var {idx + 1}" : v.Label) + ":", FontSize = 10, Width = 190, VerticalAlignment = System.Windows.VerticalAlignment.Center };
             name.SetResourceReference(System.Windows.Controls.TextBlock.ForegroundProperty, "Brush.Foreground");
             row.Children.Add(name);
             var btn = new Button { Width = 40, Height = 22, Background = SafeColorBrush(currentColor), BorderThickness = new Thickness(1), Cursor = Cursors.Hand, Tag = v, ToolTip = "Clique para trocar a cor" };
@@ -481,7 +479,7 @@ public partial class MainWindow : Window
     private bool TryEnterRunModeLicenseCheck()
     {
         // The licence is loaded lazily once and then cached for later run-mode entries.
-        _currentLicense ??= LicenseManager.Load();
+        _currentLicense ??= JalriTo.Core.Security.LicenseManager.Load();
         if (_currentLicense.IsUnlimited) return true;
 
         int used = CountUsedLicensePoints();

@@ -7,7 +7,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using JalriTo.Core.Communication;
-using WpfAnimatedGif;
 
 namespace JalriTo.UI.Views;
 

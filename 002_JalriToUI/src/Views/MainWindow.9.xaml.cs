@@ -13,8 +13,6 @@ using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using S7.Net;
-using WpfAnimatedGif;
-using FileReadMode = JalriTo.Core.FileReadMode;
 
 namespace JalriTo.UI.Views
 {

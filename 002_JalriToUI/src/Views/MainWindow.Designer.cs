@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Win32;
-using WpfAnimatedGif;
 using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using JalriTo.Core.Scada;
-using JalriTo.Core.Templates;
-using JalriTo.Protocols;
 
 namespace JalriTo.UI.Views
 {

@@ -12,8 +12,6 @@ using S7.Net;
 using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;
-using JalriTo.Core.Protocols.ModbusTcp;
-using JalriTo.Core.Protocols.Ethernet;
 using JalriTo.Core.Communication;
 
 namespace JalriTo.UI.Views

@@ -9,24 +9,24 @@ namespace JalriTo.UI.Views;
 /// </summary>
 public partial class PlcConfigDialog : Window
 {
-    public PlcConnectionConfig Config { get; private set; }
+    public PlcDeviceConfig Config { get; private set; }
 
-    public PlcConfigDialog(PlcConnectionConfig? currentConfig)
+    public PlcConfigDialog(PlcDeviceConfig? currentConfig)
     {
         InitializeComponent();
 
         // A null config yields a fresh default; a given config is edited in place, so the caller's
         // object changes only on Save.
-        Config = currentConfig ?? new PlcConnectionConfig
+        Config = currentConfig ?? new PlcDeviceConfig
         {
-            IpAddress = "192.168.0.1",
-            Rack = 0,
-            Slot = 1
+            S7IpAddress = "192.168.0.1",
+            S7Rack = 0,
+            S7Slot = 1
         };
 
-        txtIpAddress.Text = Config.IpAddress;
-        txtRack.Text = Config.Rack.ToString();
-        txtSlot.Text = Config.Slot.ToString();
+        txtIpAddress.Text = Config.S7IpAddress;
+        txtRack.Text = Config.S7Rack.ToString();
+        txtSlot.Text = Config.S7Slot.ToString();
     }
 
     private void BtnSalvar_Click(object sender, RoutedEventArgs e)
@@ -58,9 +58,9 @@ public partial class PlcConfigDialog : Window
 
         // Fields are written only after all three checks pass, so a failed check leaves Config
         // untouched.
-        Config.IpAddress = ip;
-        Config.Rack = rack;
-        Config.Slot = slot;
+        Config.S7IpAddress = ip;
+        Config.S7Rack = rack;
+        Config.S7Slot = slot;
 
         DialogResult = true;
         Close();
