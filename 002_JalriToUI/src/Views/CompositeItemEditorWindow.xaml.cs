@@ -438,7 +438,7 @@ namespace JalriTo.UI.Views
             Close();
         }
 
-        private BitmapImage Base64ToImageSource(string base64)
+        internal static BitmapImage Base64ToImageSource(string base64)
         {
             if (string.IsNullOrWhiteSpace(base64)) return null;
             try
