@@ -11,6 +11,8 @@ namespace JalriTo.UI.Ai;
 public static class ClaudeAiService
 {
     private const string ApiUrl = "https://api.anthropic.com/v1/messages";
+    /// <summary>A variável de ambiente JALRITO_AI_URL, quando definida, substitui o endereço padrão.</summary>
+    private static string EnderecoApi => Environment.GetEnvironmentVariable("JALRITO_AI_URL") is { Length: > 0 } url ? url : ApiUrl;
     private const string ApiVersion = "2023-06-01";
     private const string DefaultModel = "claude-sonnet-5";
     private const int LimiteTurnosHistorico = 24;
@@ -365,7 +367,7 @@ public static class ClaudeAiService
     {
         string jsonBody = JsonSerializer.Serialize(requestBody);
 
-        using var request = new HttpRequestMessage(HttpMethod.Post, ApiUrl);
+        using var request = new HttpRequestMessage(HttpMethod.Post, EnderecoApi);
         request.Headers.Add("x-api-key", apiKey);
         request.Headers.Add("anthropic-version", ApiVersion);
         request.Content = new StringContent(jsonBody, Encoding.UTF8, "application/json");
