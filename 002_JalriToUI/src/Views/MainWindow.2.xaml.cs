@@ -189,29 +189,7 @@ public partial class MainWindow
                 added++;
             }
 
-            var name = data.Name ?? "";
-            var border = new Border
-            {
-                Width = 55,
-                Height = 55,
-                Margin = new Thickness(3),
-                CornerRadius = new CornerRadius(5),
-                ToolTip = data.Name,
-                Cursor = Cursors.Hand,
-                Tag = data
-            };
-            border.SetResourceReference(Border.BackgroundProperty, "Brush.FieldBackground");
-
-            var label = new TextBlock
-            {
-                Text = name.Length > 5 ? name.Substring(0, 5) + ".." : name,
-                FontSize = 10,
-                FontWeight = FontWeights.Bold,
-                HorizontalAlignment = HorizontalAlignment.Center,
-                VerticalAlignment = VerticalAlignment.Center
-            };
-            label.SetResourceReference(TextBlock.ForegroundProperty, "Brush.Foreground");
-            border.Child = label;
+            var border = NewLibraryTile(data, data.Name);
 
             if (data.ComponentType == "CompositeImage" || data.ComponentType == "Image" || data.ComponentType == "MovingImage")
                 RefreshLibraryItemPreview(border, data);

@@ -113,9 +113,9 @@ public partial class MainWindow
         border.Child = new Image { Source = source, Stretch = Stretch.Uniform, Margin = new Thickness(4) };
     }
 
+    /// <summary>Item da biblioteca no formato padrão: nome no ToolTip e as 5 primeiras letras como rótulo.</summary>
     private static Border NewLibraryTile(object tag, string name)
     {
-        name ??= "";
         var tile = new Border
         {
             Width = 55,
@@ -127,9 +127,11 @@ public partial class MainWindow
             Tag = tag
         };
         tile.SetResourceReference(Border.BackgroundProperty, "Brush.FieldBackground");
+
+        string text = name ?? "";
         var label = new TextBlock
         {
-            Text = name.Length > 5 ? name.Substring(0, 5) + ".." : name,
+            Text = text.Length > 5 ? text.Substring(0, 5) + ".." : text,
             FontSize = 10,
             FontWeight = FontWeights.Bold,
             HorizontalAlignment = HorizontalAlignment.Center,

@@ -64,7 +64,7 @@ public partial class MainWindow
                 var variant = GetDefaultVariant(data);
                 grid.Children.Add(new Image
                 {
-                    Source = Base64ToImageSource(variant?.ImageBase64 ?? data.ImageBase64),
+                    Source = Base64ToImageSource(string.IsNullOrEmpty(variant?.ImageBase64) ? data.ImageBase64 : variant.ImageBase64),
                     Stretch = Stretch.Uniform,
                     Tag = variant?.Id,
                     RenderTransform = variant != null ? new TranslateTransform(variant.OffsetX, variant.OffsetY) : null

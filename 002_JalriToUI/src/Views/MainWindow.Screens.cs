@@ -804,28 +804,7 @@ public partial class MainWindow
             newData.Name = string.IsNullOrWhiteSpace(data.Name) ? "Item Personalizado" : data.Name;
 
             // Create item for library sidebar
-            var item = new Border
-            {
-                Width = 55,
-                Height = 55,
-                Margin = new Thickness(3),
-                CornerRadius = new CornerRadius(5),
-                ToolTip = newData.Name,
-                Cursor = Cursors.Hand,
-                Tag = newData
-            };
-            item.SetResourceReference(Border.BackgroundProperty, "Brush.FieldBackground");
-
-            var text = new TextBlock
-            {
-                Text = newData.Name.Length > 5 ? newData.Name.Substring(0, 5) + ".." : newData.Name,
-                FontSize = 10,
-                FontWeight = FontWeights.Bold,
-                HorizontalAlignment = HorizontalAlignment.Center,
-                VerticalAlignment = VerticalAlignment.Center
-            };
-            text.SetResourceReference(TextBlock.ForegroundProperty, "Brush.Foreground");
-            item.Child = text;
+            var item = NewLibraryTile(newData, newData.Name);
 
             wpLibrary.Children.Add(item);
 
