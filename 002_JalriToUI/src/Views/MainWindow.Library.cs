@@ -168,6 +168,8 @@ public partial class MainWindow
         // Arrastar só vale no editor e a partir do item em que o botão foi pressionado.
         if (_isRunning || e.LeftButton != MouseButtonState.Pressed || sender != _draggedItemLibrary) return;
         DragDrop.DoDragDrop(_draggedItemLibrary, new DataObject(typeof(Border), _draggedItemLibrary), DragDropEffects.Copy);
+        // Um novo arrasto exige um novo clique no item.
+        _draggedItemLibrary = null;
     }
 
     /// <summary>
