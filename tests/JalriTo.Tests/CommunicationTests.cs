@@ -24,7 +24,9 @@ public class ModbusCommunicationTests
         using var pty = new TestEnvironment.StubProcess("socat", $"pty,raw,echo=0,link={master}", $"pty,raw,echo=0,link={slave}");
         pty.WaitUntil(() => File.Exists(master) && File.Exists(slave));
         using var device = TestEnvironment.StubProcess.Python("modbus_device.py", "rtu", slave, "9600");
-        Thread.Sleep(1500);
+        // The device is ready once it holds the slave side of the pty open.
+        string slavePts = new FileInfo(slave).LinkTarget!;
+        device.WaitUntil(() => Directory.GetFiles($"/proc/{device.Id}/fd").Any(fd => new FileInfo(fd).LinkTarget == slavePts));
 
         RunModbusJob(new PlcDeviceConfig { Protocol = PlcProtocol.ModbusRtu, SerialPortName = master, BaudRate = 9600, ModbusUnitId = 1 });
     }

@@ -56,6 +56,8 @@ internal static class TestEnvironment
             _process.BeginOutputReadLine();
         }
 
+        public int Id => _process.Id;
+
         public static StubProcess Python(params string[] args) =>
             new("/usr/bin/python3", new[] { "-u" }.Concat(args.Select((a, i) => i == 0 ? Path.Combine(RepoRoot, "stubs", a) : a)).ToArray());
 
