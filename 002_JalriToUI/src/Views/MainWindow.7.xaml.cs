@@ -690,6 +690,7 @@ public partial class MainWindow : Window
             case short s: result = s; return true;
             case ushort u: result = u; return true;
             case int i: result = i; return true;
+            case uint ui: result = ui; return true;
             case float f: result = f; return true;
             case double d: result = d; return true;
             default: result = 0; return false;
