@@ -197,6 +197,8 @@ namespace JalriTo.UI.Views
             // Gives the first tab the same caption as its screen button when the XAML leaves the
             // header unset.
             if (DefaultTab.Header == null) DefaultTab.Header = btnTelaPrincipal.Content;
+            // Selecionada só aqui, com a view inteira carregada: o handler de SelectionChanged lê painéis declarados depois da aba.
+            DefaultTab.IsSelected = true;
 
             BuildColorPalette();
             SetupLibraryDragHandlers();
