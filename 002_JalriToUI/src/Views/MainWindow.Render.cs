@@ -74,7 +74,11 @@ public partial class MainWindow
             case "Chart":
                 grid.Background = SafeColorBrush("#11111B");
                 if (data.ChartType == "Medidor")
+                {
+                    // Fora do RUN o medidor segue as configurações atuais do componente, e o RUN seguinte parte delas.
+                    if (!_isRunning) _chartRunStates.Remove(data);
                     grid.Children.Add(BuildGaugeCanvas(data));
+                }
                 else
                     grid.Children.Add(new OxyPlot.Wpf.PlotView { Tag = "ChartPlot", Model = BuildChartPlotModel(data, forRun: _isRunning) });
                 break;
