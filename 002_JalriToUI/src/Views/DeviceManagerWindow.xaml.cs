@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
@@ -53,14 +54,21 @@ namespace JalriTo.UI.Views
         private void AfterChange()
         {
             dgDevices.CommitEdit(DataGridEditingUnit.Row, true);
-            dgDevices.Items.Refresh();
+            RefreshAfterEdit();
+        }
+
+        // Uma célula inválida deixa a linha em edição, com a marca de validação: a grade só é
+        // recarregada fora da edição, e o RowEditEnding a recarrega quando a linha for confirmada.
+        private void RefreshAfterEdit()
+        {
+            if (!((IEditableCollectionView)dgDevices.Items).IsEditingItem) dgDevices.Items.Refresh();
             _onAfterChange();
         }
 
         private void DgDevices_RowEditEnding(object? sender, DataGridRowEditEndingEventArgs e)
         {
-            // A linha ainda está sendo confirmada aqui; o indicador é atualizado logo depois.
-            Dispatcher.BeginInvoke(new Action(() => _onAfterChange()));
+            // A linha ainda está sendo confirmada aqui; a grade e o indicador são atualizados logo depois.
+            Dispatcher.BeginInvoke(new Action(RefreshAfterEdit));
         }
 
         private void BtnAdicionar_Click(object sender, RoutedEventArgs e)
