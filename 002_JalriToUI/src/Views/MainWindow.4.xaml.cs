@@ -37,7 +37,7 @@ namespace JalriTo.UI.Views
         private void tvTags_Drop(object sender, System.Windows.DragEventArgs e)
         {
             // A drop with no drag started from this tree (or one already handled) does nothing.
-            if (_draggedItemTree == null) return;
+            if (_draggedItemTree == null || e.Data.GetData(typeof(TreeViewItem)) != _draggedItemTree) return;
 
             // Sobe pela árvore visual até a TreeViewItem alvo (ou nenhuma = raiz do TreeView).
             System.Windows.DependencyObject ob = e.OriginalSource as System.Windows.DependencyObject;
