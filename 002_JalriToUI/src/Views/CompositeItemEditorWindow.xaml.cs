@@ -396,6 +396,8 @@ namespace JalriTo.UI.Views
 
             int tagCount = CurrentTagCount;
             var tags = new List<string>(Enumerable.Repeat("", tagCount));
+            // Ao editar, as tags já vinculadas ficam nas mesmas posições; só as posições novas ficam vazias.
+            for (int i = 0; i < tagCount && i < (_original?.CompositeTags?.Count ?? 0); i++) tags[i] = _original!.CompositeTags[i];
 
             // Saving with empty slots is allowed after confirmation. Empty slots are stored with
             // an empty ImageBase64.
