@@ -197,6 +197,7 @@ namespace JalriTo.UI.Views
                 panelDigitalSettings.Visibility = Visibility.Collapsed;
                 panelAnalogSettings.Visibility = Visibility.Collapsed;
                 panelTextOnlySettings.Visibility = Visibility.Collapsed;
+                panelChartSettings.Visibility = Visibility.Collapsed;
                 return;
             }
 
@@ -222,6 +223,8 @@ namespace JalriTo.UI.Views
                 panelTextSettings.Visibility = Visibility.Collapsed;
                 panelColorVariantPicker.Visibility = Visibility.Collapsed;
                 panelSimpleColorTagPicker.Visibility = Visibility.Collapsed;
+                panelChartSettings.Visibility = Visibility.Collapsed;
+                panelMovementSettings.Visibility = Visibility.Collapsed;
                 panelCompositeSettings.Visibility = Visibility.Visible;
                 BuildCompositePropertiesUI(data);
                 return;
