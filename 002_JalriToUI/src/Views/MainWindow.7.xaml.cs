@@ -430,7 +430,7 @@ public partial class MainWindow : Window
                             _pressedContainer = targetContainer;
                             targetContainer.CaptureMouse();
                         }
-                        catch { }
+                        catch (Exception ex) { ShowPlcWriteError(d.WritePlcTag, ex); }
                     }
                 }
                 return;
@@ -534,7 +534,7 @@ public partial class MainWindow : Window
                     var commRun = ResolveCommunicator(d.WriteDeviceId);
                     if (commRun != null && commRun.IsConnected && !string.IsNullOrWhiteSpace(d.WritePlcTag))
                     {
-                        try { commRun.Write(d.WritePlcTag, false); } catch { }
+                        try { commRun.Write(d.WritePlcTag, false); } catch (Exception ex) { ShowPlcWriteError(d.WritePlcTag, ex); }
                     }
                     _pressedContainer = null;
                 }
@@ -639,13 +639,17 @@ public partial class MainWindow : Window
                 if (_editingNumericContainer?.Child is Grid grd && grd.Children.OfType<Border>().FirstOrDefault()?.Child is TextBlock txtVal)
                     txtVal.Text = txtNumericInput.Text.Trim();
             }
-            catch { }
+            catch (Exception ex) { ShowPlcWriteError(_editingNumericData.WritePlcTag, ex); }
         }
-        // The overlay closes even when the write is skipped or throws.
+        // The overlay closes even when the write is skipped or throws; a failed write is reported first.
         NumericInputOverlay.Visibility = Visibility.Collapsed;
         _editingNumericData = null;
         _editingNumericContainer = null;
     }
+
+    // Falha de escrita no CLP em RUN: o operador é avisado de que o tag não recebeu o valor.
+    private static void ShowPlcWriteError(string tag, Exception ex) =>
+        System.Windows.MessageBox.Show($"Não foi possível escrever no tag '{tag}': {ex.Message}", "Falha na escrita", MessageBoxButton.OK, MessageBoxImage.Error);
 
     // Enter confirma, Esc cancela.
     private void txtNumericInput_KeyDown(object sender, KeyEventArgs e)
