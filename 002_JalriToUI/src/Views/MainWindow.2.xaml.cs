@@ -102,10 +102,16 @@ public partial class MainWindow
             }
         }
 
-        // Write errors such as access denied are not caught here, so they propagate out of the
-        // click handler.
-        File.WriteAllText(dialog.FileName, JsonSerializer.Serialize(items, new JsonSerializerOptions { WriteIndented = true }));
-        MessageBox.Show("Biblioteca salva com sucesso!", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
+        // Write errors such as access denied are shown here, as loading does.
+        try
+        {
+            File.WriteAllText(dialog.FileName, JsonSerializer.Serialize(items, new JsonSerializerOptions { WriteIndented = true }));
+            MessageBox.Show("Biblioteca salva com sucesso!", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Information);
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show("Erro ao salvar arquivo de biblioteca: " + ex.Message, "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
+        }
     }
 
     private void LoadLibrary_Click(object sender, RoutedEventArgs e)
