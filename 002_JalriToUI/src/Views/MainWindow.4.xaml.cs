@@ -93,11 +93,11 @@ namespace JalriTo.UI.Views
             if (dlg.ShowDialog() != true) return;
 
             var novoNome = dlg.NewName;
-            // This comparison is case-sensitive, so a case-only rename gets past it and is then
-            // rejected by the case-insensitive duplicate check below.
+            // This comparison is case-sensitive, so a case-only rename gets past it. The
+            // case-insensitive duplicate check below skips the folder itself, so such a rename is kept.
             if (string.Equals(novoNome, folderNameAtual)) return;
 
-            if (_folders.Any(f => string.Equals(f, novoNome, StringComparison.OrdinalIgnoreCase)))
+            if (_folders.Any(f => f != folderNameAtual && string.Equals(f, novoNome, StringComparison.OrdinalIgnoreCase)))
             {
                 System.Windows.MessageBox.Show($"Já existe uma pasta chamada '{novoNome}'. Escolha outro nome.", "Aviso", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
