@@ -373,10 +373,13 @@ public partial class MainWindow : Window
         if (_communicators.TryGetValue(device.Id, out var existing) && existing.IsConnected) return;
         var comm = CommunicatorFactory.Create(device);
         // Connect runs off the UI thread with a 6s limit. On timeout the background task keeps
-        // running, and its communicator is never stored in _communicators.
+        // running; its communicator is never stored in _communicators and is disconnected when it ends.
         var connectTask = Task.Run(() => comm.Connect());
         if (await Task.WhenAny(connectTask, Task.Delay(6000)) != connectTask)
+        {
+            _ = connectTask.ContinueWith(_ => comm.Disconnect());
             throw new TimeoutException($"Tempo esgotado (6s) tentando conectar em \"{device.Name}\". Verifique o IP/porta e se o dispositivo está ligado e acessível na rede.");
+        }
         // Awaiting again rethrows any exception from Connect, so the communicator is stored only
         // after a successful connect.
         await connectTask;
