@@ -14,10 +14,10 @@ public class HistorianStore
     public HistorianStore()
     {
         string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-        string integraDir = Path.Combine(appData, "JalriTo");
-        Directory.CreateDirectory(integraDir);
+        string jalriToDir = Path.Combine(appData, "JalriTo");
+        Directory.CreateDirectory(jalriToDir);
 
-        string dbPath = Path.Combine(integraDir, "historian.db");
+        string dbPath = Path.Combine(jalriToDir, "historian.db");
         _connectionString = $"Data Source={dbPath}";
 
         // Runs on every construction; the IF NOT EXISTS clauses make it a no-op when the tables

@@ -221,7 +221,7 @@ namespace JalriTo.UI.Views
 
             if (acao.RotationAngle.HasValue) data.RotationAngle = acao.RotationAngle.Value;
 
-            // 🔌 Extensão PLC e Troféu
+            // 🔌 Vínculo com o CLP
             AplicarVinculoPlc(data, acao);
         }
 
@@ -253,7 +253,7 @@ namespace JalriTo.UI.Views
             
             if (acao.RotationAngle.HasValue) data.RotationAngle = acao.RotationAngle.Value;
 
-            // 🔌 Extensão PLC e Troféu
+            // 🔌 Vínculo com o CLP
             AplicarVinculoPlc(data, acao);
         }
 
@@ -349,10 +349,10 @@ namespace JalriTo.UI.Views
 
         private void AdicionarMensagemHistoricoAi(string texto, bool isUsuario)
         {
-            var amarela = isUsuario ? "#313244" : "#1E293B";
+            var corFundo = isUsuario ? "#313244" : "#1E293B";
             Border labelBubble = new Border
             {
-                Background = (Brush)new BrushConverter().ConvertFrom(amarela)!,
+                Background = (Brush)new BrushConverter().ConvertFrom(corFundo)!,
                 CornerRadius = new CornerRadius(6),
                 Padding = new Thickness(8),
                 Margin = new Thickness(0, 0, 0, 6)

@@ -126,10 +126,10 @@ namespace JalriTo.UI.Views
                             // Simple colour composites and moving images are read-only here; their
                             // write tag, write device and navigation flags are left untouched
                             // rather than cleared.
-                            bool isMovRestricted = (data.ComponentType == "CompositeImage" && data.SimpleColorTagMode) ||
+                            bool isReadOnly = (data.ComponentType == "CompositeImage" && data.SimpleColorTagMode) ||
                                                    data.ComponentType == "MovingImage";
 
-                            if (!isMovRestricted)
+                            if (!isReadOnly)
                             {
                                 data.EnableWrite = chkEnableWrite.IsChecked ?? false;
                                 data.WritePlcTag = txtWriteTagAddress.Text;
