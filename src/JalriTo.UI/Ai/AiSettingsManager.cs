@@ -7,7 +7,7 @@ namespace JalriTo.UI.Ai
     public static class AiSettingsManager
     {
         public static string ApiKey { get; private set; } = "";
-        public static string Model { get; private set; } = "claude-sonnet-5";
+        public static string Model { get; private set; } = ClaudeAiService.DefaultModel;
 
         private static string SettingsFilePath =>
             Path.Combine(
@@ -44,9 +44,8 @@ namespace JalriTo.UI.Ai
             // The in-memory values are set before writing, so they stay in effect for this session
             // even if the save fails.
             ApiKey = apiKey ?? "";
-            // A blank model falls back to the same default as the Model initializer; keep the two
-            // in step.
-            Model = string.IsNullOrWhiteSpace(model) ? "claude-sonnet-5" : model.Trim();
+            // A blank model falls back to the default model, as the Model initializer does.
+            Model = string.IsNullOrWhiteSpace(model) ? ClaudeAiService.DefaultModel : model.Trim();
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(SettingsFilePath)!);

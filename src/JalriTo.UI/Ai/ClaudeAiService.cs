@@ -14,7 +14,7 @@ public static class ClaudeAiService
     /// <summary>A variável de ambiente JALRITO_AI_URL, quando definida, substitui o endereço padrão.</summary>
     private static string EnderecoApi => Environment.GetEnvironmentVariable("JALRITO_AI_URL") is { Length: > 0 } url ? url : ApiUrl;
     private const string ApiVersion = "2023-06-01";
-    private const string DefaultModel = "claude-sonnet-5";
+    internal const string DefaultModel = "claude-sonnet-5";
     private const int LimiteTurnosHistorico = 24;
     private const int LimiteCaracteresListaTags = 50000;
 

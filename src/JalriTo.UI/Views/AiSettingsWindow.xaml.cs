@@ -25,7 +25,7 @@ public partial class AiSettingsWindow : Window
     {
         var chave = pwdApiKey.Password?.Trim() ?? "";
         // An empty or blank model field falls back to the same default model name that Save uses.
-        var modelo = string.IsNullOrWhiteSpace(cmbModel.Text) ? "claude-sonnet-5" : cmbModel.Text.Trim();
+        var modelo = string.IsNullOrWhiteSpace(cmbModel.Text) ? ClaudeAiService.DefaultModel : cmbModel.Text.Trim();
 
         // A blank key is rejected here, before any request is made.
         if (string.IsNullOrWhiteSpace(chave))
@@ -63,7 +63,7 @@ public partial class AiSettingsWindow : Window
     private void BtnSalvar_Click(object sender, RoutedEventArgs e)
     {
         var chave = pwdApiKey.Password?.Trim() ?? "";
-        var modelo = string.IsNullOrWhiteSpace(cmbModel.Text) ? "claude-sonnet-5" : cmbModel.Text.Trim();
+        var modelo = string.IsNullOrWhiteSpace(cmbModel.Text) ? ClaudeAiService.DefaultModel : cmbModel.Text.Trim();
         AiSettingsManager.Save(chave, modelo);
         this.DialogResult = true;
         this.Close();

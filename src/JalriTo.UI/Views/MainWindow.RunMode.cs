@@ -315,7 +315,7 @@ namespace JalriTo.UI.Views
             _plcTickCounter++;
             // Non-priority components are read and refreshed only on every third tick, for example
             // at counter 3, 6 and 9. HighPriority components are handled on every tick.
-            bool isSlowTick = (_plcTickCounter % 3 == 0);
+            bool isSlowTick = (_plcTickCounter % PLC_NORMAL_PRIORITY_TICK_DIVISOR == 0);
             bool isHistorianTick = (_plcTickCounter % HISTORIAN_LOG_INTERVAL_TICKS == 0);
 
             // 1. Leitura em lote apenas se houver CLPs registrados

@@ -33,9 +33,9 @@ public partial class MainWindow
     private void ApplyCanvasZoom(Canvas canvas, double zoom)
     {
         if (canvas is null) return;
-        // Zoom is clamped between CanvasZoomMin and 3.0 before it is stored, so repeated steps
-        // past either end leave the level at the limit rather than drifting beyond it.
-        zoom = System.Math.Max(CanvasZoomMin, System.Math.Min(3.00, zoom));
+        // Zoom is clamped between CanvasZoomMin and CanvasZoomMax before it is stored, so repeated
+        // steps past either end leave the level at the limit rather than drifting beyond it.
+        zoom = System.Math.Max(CanvasZoomMin, System.Math.Min(CanvasZoomMax, zoom));
         // The level is kept per canvas, so switching screens restores each screen's own zoom
         // instead of sharing one value.
         _canvasZoomLevels[canvas] = zoom;
