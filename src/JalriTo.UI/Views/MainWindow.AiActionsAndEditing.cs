@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using JalriTo.UI.Ai;
-using JalriTo.Core;
 using JalriTo.Core.Models;
 
 namespace JalriTo.UI.Views
@@ -23,7 +22,7 @@ namespace JalriTo.UI.Views
         /// _scadaElements that are children of targetCanvas. At the end the selection becomes the
         /// created and modified items, and the template is synced once if TemplateCanvas changed.
         /// </summary>
-        private void AplicarAcoesNoCanvas(List<JalriTo.UI.Ai.AiAction> acoes, Canvas targetCanvas)
+        private void AplicarAcoesNoCanvas(List<AiAction> acoes, Canvas targetCanvas)
         {
             if (acoes == null || acoes.Count == 0) return;
 
@@ -572,8 +571,7 @@ namespace JalriTo.UI.Views
             {
                 Owner = this
             };
-            bool? result = config.ShowDialog();
-            if (result == true)
+            if (config.ShowDialog() == true)
             {
                 // Settings are applied only when the dialog is confirmed.
                 ApplyTemplateSettingsToUI();

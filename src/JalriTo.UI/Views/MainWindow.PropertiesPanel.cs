@@ -119,7 +119,7 @@ namespace JalriTo.UI.Views
                 cv.Label = row.LabelBox.Text?.Trim() ?? "";
                 cv.DeviceId = GetSelectedDeviceId(row.DeviceBox);
                 cv.Tag = row.TagBox.Text?.Trim() ?? "";
-                cv.ColorHex = (row.ColorButton.Background as System.Windows.Media.SolidColorBrush) is { } b
+                cv.ColorHex = row.ColorButton.Background is SolidColorBrush b
                     ? NormalizeColorHex(b.Color)
                     : cv.ColorHex;
                 if (i < data.ChartVariables.Count) data.ChartVariables[i] = cv;

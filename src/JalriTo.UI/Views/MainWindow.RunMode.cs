@@ -393,8 +393,7 @@ namespace JalriTo.UI.Views
                         if (child.Tag is ScadaComponentData data && data.EnableHistorian && data.EnableRead && !string.IsNullOrWhiteSpace(data.ReadPlcTag))
                         {
                             object? tagVal = ReadCachedTag(data.ReadDeviceId, data.ReadPlcTag);
-                            double valueToLog;
-                            if (tagVal != null && TryConvertPlcValueToDouble(tagVal, out valueToLog))
+                            if (tagVal != null && TryConvertPlcValueToDouble(tagVal, out double valueToLog))
                             {
                                 historianBatch.Add((data.ReadPlcTag!, valueToLog));
                             }
@@ -408,8 +407,7 @@ namespace JalriTo.UI.Views
                                     if (!string.IsNullOrWhiteSpace(v.Tag))
                                     {
                                         object? tagVal = ReadCachedTag(v.DeviceId, v.Tag);
-                                        double valueToLog;
-                                        if (tagVal != null && TryConvertPlcValueToDouble(tagVal, out valueToLog))
+                                        if (tagVal != null && TryConvertPlcValueToDouble(tagVal, out double valueToLog))
                                         {
                                             historianBatch.Add((ChartHistorianKey(v.DeviceId, v.Tag), valueToLog));
                                         }

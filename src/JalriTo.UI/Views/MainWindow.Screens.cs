@@ -1,4 +1,3 @@
-using JalriTo.Core;
 using JalriTo.Core.Models;
 using System.Collections.Generic;
 using System.Linq;

@@ -291,14 +291,14 @@ namespace JalriTo.UI.Views
             {
                 // Assumes the Level layout: the first child Grid holds the fill bar and, in column
                 // 1, the scale canvas.
-                Grid barGrid = System.Linq.Enumerable.OfType<Grid>(baseGrid.Children).FirstOrDefault();
+                Grid barGrid = baseGrid.Children.OfType<Grid>().FirstOrDefault();
                 if (barGrid != null)
                 {
-                    Border fillBar = System.Linq.Enumerable.OfType<Border>(barGrid.Children).FirstOrDefault(b => b.Tag?.ToString() == "FillBar");
+                    Border fillBar = barGrid.Children.OfType<Border>().FirstOrDefault(b => b.Tag?.ToString() == "FillBar");
                     // The fill bar is reset to half the height, not to the live value.
                     if (fillBar != null) fillBar.Height = data.Height * 0.5;
 
-                    Canvas scaleCanvas = System.Linq.Enumerable.OfType<Canvas>(barGrid.Children).FirstOrDefault();
+                    Canvas scaleCanvas = barGrid.Children.OfType<Canvas>().FirstOrDefault();
                     // The old scale is removed and rebuilt, so repeated resizes do not stack
                     // canvases.
                     if (scaleCanvas != null) barGrid.Children.Remove(scaleCanvas);
